@@ -12,19 +12,14 @@ namespace EDL.Export
     {
         /// <summary>
         /// One static map shared by every DocxManager instance and every thread. Dictionary is not
-        /// thread-safe and nothing here locks it, so concurrent CreateWord, GetDocxFile or
-        /// CloseWord calls can corrupt it.
+        /// thread-safe, so every read and write of it holds its lock.
         /// </summary>
-        private static Dictionary<string, DOCX> mDocxCache;
+        private static readonly Dictionary<string, DOCX> mDocxCache = new Dictionary<string, DOCX>();
         private static Dictionary<string, DOCX> DocxCache
         {
             get
             {
-                // Lazy creation with no lock; two threads arriving at once can each create a map,
-                // and a document added to the map that loses is no longer reachable.
-                if (mDocxCache == null)
-                    mDocxCache = new Dictionary<string, DOCX>();
-
+                // Made once with the class, so every thread sees the same map.
                 return mDocxCache;
             }
         }
@@ -39,7 +34,8 @@ namespace EDL.Export
             try
             {
                 //vrátí daný worddokument
-                DOCX ret = DocxCache[SessionID];
+                DOCX ret;
+                lock (DocxCache) ret = DocxCache[SessionID];
 
               
                 if (ret != null)
@@ -66,7 +62,7 @@ namespace EDL.Export
                 var add = new DOCX(ConfigurationManager.AppSettings["OpenXmlTemporaryDirectory"], ConfigurationManager.AppSettings["OpenXmlTemplateDirectory"],templateName);
                 // Add throws if the key is already present, so a DOCX whose SessionID repeats an
                 // existing one is never cached and its caller gets the exception instead.
-                DocxCache.Add(add.SessionID, add);
+                lock (DocxCache) DocxCache.Add(add.SessionID, add);
 
                 //vrátí její sessionID z cache
                 return add.SessionID; 
@@ -92,7 +88,7 @@ namespace EDL.Export
                 // Unlike CreateWord, this reads no template directory; the document is built from
                 // the given bytes, and only the temporary directory is read from configuration.
                 var add = new DOCX(ConfigurationManager.AppSettings["OpenXmlTemporaryDirectory"], fileContent);
-                DocxCache.Add(add.SessionID, add);
+                lock (DocxCache) DocxCache.Add(add.SessionID, add);
 
                 //vrátí její sessionID z cache
                 return add.SessionID;
@@ -398,7 +394,7 @@ namespace EDL.Export
 
                 
                 //uvolní světu wordobjvdokumentoývj a removne ze systémové cache  
-                DocxCache.Remove(SessionID);
+                lock (DocxCache) DocxCache.Remove(SessionID);
 
                 // Callers must call GetDocxFile or CloseWord for every created session, because
                 // nothing else evicts entries and each document stays in memory until then.
@@ -420,7 +416,7 @@ namespace EDL.Export
             try
             {
                 //uvolní světu wordobjvdokumentoývj a removne ze systémové cache  
-                DocxCache.Remove(SessionID);
+                lock (DocxCache) DocxCache.Remove(SessionID);
             }
             catch (Exception ex)
             {

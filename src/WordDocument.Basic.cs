@@ -2,9 +2,8 @@ using System;
 using System.Data;
 using System.Linq;
 
-using cz.belletix.OpenXML.LibXLSX.DOCX;
+using static cz.ctgroup.OpenXML.LibXLSX.DOCX;
 using cz.belletix.isor.Utils;
-using cz.belletix.isor.ServiceCore;
 
 using NORSATIX.Isor.Common.WordUtility;
 
@@ -104,11 +103,11 @@ namespace EDL.Export
             else lColor[i].TextContent = lText[i];
 
           }
-          cz.belletix.OpenXML.LibXLSX.DOCX.Row lRow = new cz.belletix.OpenXML.LibXLSX.DOCX.Row();
+          cz.ctgroup.OpenXML.LibXLSX.DOCX.Row lRow = new cz.ctgroup.OpenXML.LibXLSX.DOCX.Row();
           lRow.Texts = lColor;
-          cz.belletix.OpenXML.LibXLSX.DOCX.Paragraph lParagraph = new cz.belletix.OpenXML.LibXLSX.DOCX.Paragraph();
-          lParagraph.Rows = new cz.belletix.OpenXML.LibXLSX.DOCX.Row[] { lRow };
-          mDocxService.AddText2(mSessionId, aPlaceMark, new cz.belletix.OpenXML.LibXLSX.DOCX.Paragraph[] { lParagraph });
+          cz.ctgroup.OpenXML.LibXLSX.DOCX.Paragraph lParagraph = new cz.ctgroup.OpenXML.LibXLSX.DOCX.Paragraph();
+          lParagraph.Rows = new cz.ctgroup.OpenXML.LibXLSX.DOCX.Row[] { lRow };
+          mDocxService.AddText2(mSessionId, aPlaceMark, new cz.ctgroup.OpenXML.LibXLSX.DOCX.Paragraph[] { lParagraph });
         }
         else
           mDocxService.AddText(mSessionId, aPlaceMark, new string[] { aText });
