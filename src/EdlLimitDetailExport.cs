@@ -61,9 +61,9 @@ namespace EDL.Export
         (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ExistingEur).GetNumberR(),
         (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ChangeEur).GetNumberR(),
         (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ExistingPlusProposal).GetNumberR(),
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ExistingArlEur).GetNumberR(),
+        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ExistingArlForEdlEur).GetNumberR(),
         (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ChangeArlForEdl).GetNumberR(),
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.NewArlEur).GetNumberR("0"),
+        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.NewArlForEdlEur).GetNumberR("0"),
       };
 
       WordDocument docx = new WordDocument("Templ_EDL_Export");

@@ -27,10 +27,10 @@ namespace EDL.Export.Tests
       Assert.Equal(new[] {
         "Approved|Alpha Group|Alpha a.s.|C-001|4|10.03.2025|Loan|NWU1|5.00|1.00|6.00|Positive|4.00|0.50|4.50",
         "||Alpha Leasing s.r.o.|C-002|5|N/A|Leasing|NWU2|3.00|0.00|3.00|N/A|2.00|0.00|2.00",
-        "Approved total||||||||8.00|1.00|9.00||6.20|0.50|6.70",
+        "Approved total||||||||8.00|1.00|9.00||6.00|0.50|6.50",
         "In-process|Alpha Group|Alpha Trade a.s.|C-003|4|01.04.2025|Guarantee|NWU1|0.00|0.75|0.75|Positive with conditions|0.00|0.25|0.25",
         "In-process total||||||||0.00|0.75|0.75||0.00|0.25|0.25",
-        "Total||||||||8.00|1.75|9.75||6.20|0.75|6.95" }, lTables[1].Skip(1));
+        "Total||||||||8.00|1.75|9.75||6.00|0.75|6.75" }, lTables[1].Skip(1));
     }
 
     [Fact]
