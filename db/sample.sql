@@ -11,7 +11,7 @@ INSERT INTO "EdlLimitVDrawdownVRels" VALUES
   (3, 3, 500, 1);
 
 INSERT INTO "DrawdownVersions" VALUES
-  (1, 1, 'Alpha Group', 'Alpha a.s.', 'C-001', '4', '2025-03-10', 'Loan', 'NWU1', 5000000, 1000000, 6000000, 4000000, 500000, 4500000, 4100000, 4600000, 1),
-  (2, 1, 'Alpha Group', 'Alpha Leasing s.r.o.', 'C-002', '5', NULL, 'Leasing', 'NWU2', 3000000, 0, 3000000, 2000000, 0, 2000000, 2100000, 2100000, NULL),
-  (3, 2, 'Alpha Group', 'Alpha Trade a.s.', 'C-003', '4', '2025-04-01', 'Guarantee', 'NWU1', 0, 750000, 750000, 0, 250000, 250000, 0, 250000, 3),
-  (4, 3, 'Beta Group', 'Beta Trading a.s.', 'C-010', '6', '2025-06-02', 'Overdraft', 'NWU3', 1000000, 1250000, 2250000, 800000, 900000, 1700000, 850000, 1750000, 2);
+  (1, 1, 'Alpha Group', 'Alpha a.s.', 'C-001', '4', '2025-03-10', 'Loan', 'NWU1', 5000000, 1000000, 6000000, 4000000, 500000, 4500000, 1),
+  (2, 1, 'Alpha Group', 'Alpha Leasing s.r.o.', 'C-002', '5', NULL, 'Leasing', 'NWU2', 3000000, 0, 3000000, 2000000, 0, 2000000, NULL),
+  (3, 2, 'Alpha Group', 'Alpha Trade a.s.', 'C-003', '4', '2025-04-01', 'Guarantee', 'NWU1', 0, 750000, 750000, 0, 250000, 250000, 3),
+  (4, 3, 'Beta Group', 'Beta Trading a.s.', 'C-010', '6', '2025-06-02', 'Overdraft', 'NWU3', 1000000, 1250000, 2250000, 800000, 900000, 1700000, 2);

@@ -41,7 +41,5 @@ CREATE TABLE "DrawdownVersions" (
   "ExistingArlForEdlEur" numeric,
   "ChangeArlForEdl" numeric,
   "NewArlForEdlEur" numeric,
-  "ExistingArlEur" numeric,
-  "NewArlEur" numeric,
   "EdlStandpointNewId" bigint
 );

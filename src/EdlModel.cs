@@ -55,8 +55,6 @@ namespace EdlModel
     public decimal? ExistingArlForEdlEur { get; set; }
     public decimal? ChangeArlForEdl { get; set; }
     public decimal? NewArlForEdlEur { get; set; }
-    public decimal? ExistingArlEur { get; set; }
-    public decimal? NewArlEur { get; set; }
     public long? EdlStandpointNewId { get; set; }
   }
 
