@@ -58,19 +58,19 @@ namespace EDL.Export
     private byte[] GetWordExport(IEnumerable<EdlModel.LimitVersion> limitVersions, byte[] data = null)
     {
       Func<List<DrawdownVersion>, string>[] getSumNumberArray = {
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ExistingEur).GetNumberR(),
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ChangeEur).GetNumberR(),
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ExistingPlusProposal).GetNumberR(),
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ExistingArlForEdlEur).GetNumberR(),
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.ChangeArlForEdl).GetNumberR(),
-        (approvedDrawDownList) => approvedDrawDownList.Sum(a => a.NewArlForEdlEur).GetNumberR("0"),
+        (drawDownList) => drawDownList.Sum(a => a.ExistingEur).GetNumberR(),
+        (drawDownList) => drawDownList.Sum(a => a.ChangeEur).GetNumberR(),
+        (drawDownList) => drawDownList.Sum(a => a.ExistingPlusProposal).GetNumberR(),
+        (drawDownList) => drawDownList.Sum(a => a.ExistingArlForEdlEur).GetNumberR(),
+        (drawDownList) => drawDownList.Sum(a => a.ChangeArlForEdl).GetNumberR(),
+        (drawDownList) => drawDownList.Sum(a => a.NewArlForEdlEur).GetNumberR("0"),
       };
 
       WordDocument docx = new WordDocument("Templ_EDL_Export");
 
       byte[] document = { };
 
-      foreach (var o in limitVersions)
+      foreach (var limitVersion in limitVersions)
       {
         // The supplied file is opened only for the first limit; every later limit starts from a
         // fresh template, because document is non-empty after the first pass.
@@ -87,23 +87,22 @@ namespace EDL.Export
         // following key.
         int i = 1;
 
-        docx.AddKeyValueRow($"ED00{i++}", o.GccName);
-        docx.AddKeyValueRow($"ED00{i++}", o.LimitUid.ToString());
-        docx.AddKeyValueRow($"ED00{i++}", o.ApprovalDate.GetShortDate("N/A"));
-        docx.AddKeyValueRow($"ED00{i++}", o.ExistingEur.GetNumberR());
-        docx.AddKeyValueRow($"ED00{i++}", o.ChangeEur.GetNumberR());
-        docx.AddKeyValueRow($"ED00{i++}", o.NewEur.GetNumberR());
-        docx.AddKeyValueRow($"ED00{i++}", o.ArlActualEur.GetNumberR());
-        docx.AddKeyValueRow($"ED00{i}", o.EdlRestrictionsConditions);
+        docx.AddKeyValueRow($"ED00{i++}", limitVersion.GccName);
+        docx.AddKeyValueRow($"ED00{i++}", limitVersion.LimitUid.ToString());
+        docx.AddKeyValueRow($"ED00{i++}", limitVersion.ApprovalDate.GetShortDate("N/A"));
+        docx.AddKeyValueRow($"ED00{i++}", limitVersion.ExistingEur.GetNumberR());
+        docx.AddKeyValueRow($"ED00{i++}", limitVersion.ChangeEur.GetNumberR());
+        docx.AddKeyValueRow($"ED00{i++}", limitVersion.NewEur.GetNumberR());
+        docx.AddKeyValueRow($"ED00{i++}", limitVersion.ArlActualEur.GetNumberR());
+        docx.AddKeyValueRow($"ED00{i}", limitVersion.EdlRestrictionsConditions);
 
-        var drawDownList = o.EdlLimitVDrawdownVRels.SelectMany(a => a.DrawdownVersions).ToList();
+        var drawDownList = limitVersion.EdlLimitVDrawdownVRels.SelectMany(a => a.DrawdownVersions).ToList();
 
         // Drawdowns whose relation has procedure state 2 go to the approved table and all others
         // to the in-process table; a missing key yields an empty sequence, not an exception.
         var approvedAndInProcessPair = drawDownList.ToLookup(a => a.EdlLimitVDrawdownVRel.EssProcedureStateCcId == 2);
 
-        var approvedDrawDownEnumerable = approvedAndInProcessPair[true];
-        var approvedDrawDownList = approvedDrawDownEnumerable.ToList();
+        var approvedDrawDownList = approvedAndInProcessPair[true].ToList();
 
         if (approvedDrawDownList.Any())
         {
@@ -118,8 +117,7 @@ namespace EDL.Export
           docx.DeleteTableRowTemplate("M101");
         }
 
-        var inProcessDrawDownEnumerable = approvedAndInProcessPair[false];
-        var inProcessDrawDownList = inProcessDrawDownEnumerable.ToList();
+        var inProcessDrawDownList = approvedAndInProcessPair[false].ToList();
 
         if (inProcessDrawDownList.Any())
         {
@@ -177,12 +175,12 @@ namespace EDL.Export
     /// <summary>
     /// Writes keys M{index}01 upward, one per function, so index 1 gives M101 to M106.
     /// </summary>
-    internal static void AddSumRows(WordDocument docx, int index, List<DrawdownVersion> approvedDrawDownList, Func<List<DrawdownVersion>, string>[] getSumNumberArray)
+    internal static void AddSumRows(WordDocument docx, int index, List<DrawdownVersion> drawDownList, Func<List<DrawdownVersion>, string>[] getSumNumberArray)
     {
       for (int i = 0; i < getSumNumberArray.Length; i++)
       {
         // The index is not padded, so an index of 10 or more would give keys like M1001.
-        docx.AddKeyValueRow($"M{index}{(i + 1):00}", getSumNumberArray[i](approvedDrawDownList));
+        docx.AddKeyValueRow($"M{index}{(i + 1):00}", getSumNumberArray[i](drawDownList));
       }
     }
   }
