@@ -59,13 +59,13 @@ namespace EDL.Export
             try
             {
                 //vytvoří worddokument z daného šablonového souboru a přidá jej do cache
-                var add = new DOCX(ConfigurationManager.AppSettings["OpenXmlTemporaryDirectory"], ConfigurationManager.AppSettings["OpenXmlTemplateDirectory"],templateName);
+                var docx = new DOCX(ConfigurationManager.AppSettings["OpenXmlTemporaryDirectory"], ConfigurationManager.AppSettings["OpenXmlTemplateDirectory"],templateName);
                 // Add throws if the key is already present, so a DOCX whose SessionID repeats an
                 // existing one is never cached and its caller gets the exception instead.
-                lock (DocxCache) DocxCache.Add(add.SessionID, add);
+                lock (DocxCache) DocxCache.Add(docx.SessionID, docx);
 
                 //vrátí její sessionID z cache
-                return add.SessionID; 
+                return docx.SessionID; 
             }
             catch (Exception ex)
             {
@@ -87,11 +87,11 @@ namespace EDL.Export
             {
                 // Unlike CreateWord, this reads no template directory; the document is built from
                 // the given bytes, and only the temporary directory is read from configuration.
-                var add = new DOCX(ConfigurationManager.AppSettings["OpenXmlTemporaryDirectory"], fileContent);
-                lock (DocxCache) DocxCache.Add(add.SessionID, add);
+                var docx = new DOCX(ConfigurationManager.AppSettings["OpenXmlTemporaryDirectory"], fileContent);
+                lock (DocxCache) DocxCache.Add(docx.SessionID, docx);
 
                 //vrátí její sessionID z cache
-                return add.SessionID;
+                return docx.SessionID;
             }
             catch (Exception ex)
             {
@@ -290,11 +290,9 @@ namespace EDL.Export
         /// <param name="names">názvy bookmarků</param>
         public bool CheckBookMarks(string SessionID, string[] names)
         {
-            bool retValue;
             // Each call resolves the session afresh through GetWord, so an expired or closed
             // session throws instead of returning false.
-            retValue = GetWord(SessionID).CheckBookmarks(names);
-            return retValue;
+            return GetWord(SessionID).CheckBookmarks(names);
         }
 
 
