@@ -103,11 +103,11 @@ namespace EDL.Export
             else lColor[i].TextContent = lText[i];
 
           }
-          cz.ctgroup.OpenXML.LibXLSX.DOCX.Row lRow = new cz.ctgroup.OpenXML.LibXLSX.DOCX.Row();
+          Row lRow = new Row();
           lRow.Texts = lColor;
-          cz.ctgroup.OpenXML.LibXLSX.DOCX.Paragraph lParagraph = new cz.ctgroup.OpenXML.LibXLSX.DOCX.Paragraph();
-          lParagraph.Rows = new cz.ctgroup.OpenXML.LibXLSX.DOCX.Row[] { lRow };
-          mDocxService.AddText2(mSessionId, aPlaceMark, new cz.ctgroup.OpenXML.LibXLSX.DOCX.Paragraph[] { lParagraph });
+          Paragraph lParagraph = new Paragraph();
+          lParagraph.Rows = new Row[] { lRow };
+          mDocxService.AddText2(mSessionId, aPlaceMark, new Paragraph[] { lParagraph });
         }
         else
           mDocxService.AddText(mSessionId, aPlaceMark, new string[] { aText });
@@ -217,10 +217,10 @@ namespace EDL.Export
 
     public void AddKeyValueRow(string aKey, string aValue)
     {
-      DataRow mRowKeyValue = mKeyValue.NewRow();
-      mRowKeyValue["key"] = aKey;
-      mRowKeyValue["value"] = aValue;
-      mKeyValue.Rows.Add(mRowKeyValue);
+      DataRow lRowKeyValue = mKeyValue.NewRow();
+      lRowKeyValue["key"] = aKey;
+      lRowKeyValue["value"] = aValue;
+      mKeyValue.Rows.Add(lRowKeyValue);
     }
 
     private static DataTable GetNewKeyValuesTable()
@@ -265,22 +265,22 @@ namespace EDL.Export
     /// Each item appends a copy of the row template with placeholders #TR_01# to #TR_nn#, which are
     /// filled at once; the template row is deleted at the end.
     /// </summary>
-    public void CreateTextTable<T>(System.Collections.Generic.List<T> items, string tableName, int columnsCount, Func<T, string[]> textPredicate, string mask = "TR_")
+    public void CreateTextTable<T>(System.Collections.Generic.List<T> items, string tableName, int columnsCount, Func<T, string[]> textSelector, string mask = "TR_")
     {
       var textArray = System.Linq.Enumerable.Range(1, columnsCount).Select(n => $"#{mask}{n:D2}#").ToArray();
 
-      string[] tempValues = new[] { "", "" };
+      string[] previousValues = new[] { "", "" };
 
       foreach (var item in items)
       {
         AddTableRow(tableName, textArray, BorderNone);
-        var values = textPredicate(item);
+        var values = textSelector(item);
 
         for (int i = 0; i < values.Length; i++)
         {
           // The first two columns are left blank when they equal the previous row's value, so
           // repeated group values appear only once.
-          if (new[] { 0, 1 }.Contains(i) && values[i] == tempValues[i])
+          if (new[] { 0, 1 }.Contains(i) && values[i] == previousValues[i])
           {
             SubstituteText($"{mask}{i + 1:D2}", string.Empty);
           }
@@ -291,7 +291,7 @@ namespace EDL.Export
             {
               // A null is stored as "N/A", so a later real "N/A" value is blanked as a repeat,
               // while a later null still does not match.
-              tempValues[i] = values[i] ?? "N/A";
+              previousValues[i] = values[i] ?? "N/A";
             }
           }
         }
