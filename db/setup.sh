@@ -6,6 +6,8 @@ cd "$(dirname "$0")"
 if ! command -v pg_ctlcluster >/dev/null; then
   apt-get update && apt-get install -y postgresql
 fi
+# A machine image may keep a stopped server's socket lock, which blocks the start once its pid is reused.
+pg_lsclusters -h | grep -q online || rm -f /var/run/postgresql/.s.PGSQL.*.lock
 service postgresql start
 PSQL="psql -v ON_ERROR_STOP=1"
 [ "$(id -u)" = 0 ] && PSQL="runuser -u postgres -- $PSQL"
